@@ -1,0 +1,20 @@
+using System.Windows;
+
+namespace PublishingManager5
+{
+    /// <summary>
+    /// Shows the exit confirmation and returns the MessageBoxResult as an int. Yes is 6 and No is
+    /// 7.
+    /// </summary>
+    public class ViewService : IVeiwService
+    {
+        public int ShowDialog()
+        {
+            return (int)MessageBox.Show(
+                "The program is still running now. Are you sure to exit this program?",					//显示内容(字符串),                
+                "Warnning",	//窗口的标题栏,
+                MessageBoxButton.YesNo //信息框中显示的按钮,
+            );
+        }
+    }
+}
