@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Collections.Generic;
 using PublishingManager5.Tool;
+using PublishingManager5.Properties;
 using System.Xml.XPath;
 
 namespace PublishingManager5
@@ -53,9 +54,10 @@ namespace PublishingManager5
         private Int32 _MaxUploadRetry = 10;
         
 
-         public static String FileAuthorizeURL = "http://upload.publisher.example/UP/uploadrequest.mvc";
-        private const String UploadUrlBase = "ftp://upload.publisher.example/www";
-        private const String UserAuthorizeURL = "http://upload.publisher.example/UP/tokenrequest.mvc";
+        // The upload server's addresses are settings, so that a run can point them at another machine.
+        public static String FileAuthorizeURL { get { return Settings.Default.FileAuthorizeURL; } }
+        private static String UploadUrlBase { get { return Settings.Default.UploadUrlBase; } }
+        private static String UserAuthorizeURL { get { return Settings.Default.UserAuthorizeURL; } }
 
         private ConnectionTokenResolver _UserTokenResolver;
 

@@ -422,6 +422,7 @@ namespace PublishingManager5
                     case "Destination":
                         if(manifestSetting.Count() == 2)
                         {
+                            Destination = manifestSetting[1];
                           UploadAction  action = UploadAction.Hero;
                          UploadTaskAction   task = UploadTaskAction.Run;
                             // Only Hero and Email are accepted, always as Run. A repeated

@@ -1,5 +1,4 @@
 using System;
-using PublishingManager5.ViewModels;
 using PublishingManager5.Properties;
 
 namespace PublishingManager5.Tool

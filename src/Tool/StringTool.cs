@@ -5,13 +5,13 @@ using System.Text;
 
 namespace PublishingManager5.Tool
 {
-    public class StringTool
+    public static class StringTool
     {
         /// <summary>
         /// Examples with "file" and "left": 1 gives "1 file left", 0 gives "No files left", 3 gives
         /// "3 files left", and -2 gives "-2 file left".
         /// </summary>
-        public static string PuralString(int number, string message, string suffix)
+        public static string PuralString(this int number, string message, string suffix = "")
         {
             if (number == 1)
                 return number + " " + message + " " + suffix;

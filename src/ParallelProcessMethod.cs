@@ -1,0 +1,10 @@
+namespace PublishingManager5
+{
+    public enum ParallelProcessMethod
+    {
+        Default,
+        Synchronous,
+        Asynchronous,
+        WorkerThread
+    }
+}

@@ -1,0 +1,10 @@
+namespace PublishingManager5
+{
+    public enum UploadAction
+    {
+        Hero,
+        Email,
+        Confirm,
+        Ignore
+    }
+}
