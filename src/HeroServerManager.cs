@@ -10,7 +10,7 @@ namespace PublishingManager5
     /// </summary>
     public class HeroServerManager
     {
-        private WebResponse _WebResponse;
+        private Stream _ResponseStream;
         private HeroLog _HeroLog;
 
         public NetworkCredential FTPNetwokCredential { get; set; }
@@ -33,8 +33,9 @@ namespace PublishingManager5
         }
 
         /// <summary>
-        /// Posts the form data to the url and hands out the answer's stream, which stays open
-        /// until CloseWebConnection or the next request.
+        /// Posts the form data to the url and hands out the answer, read whole so that the
+        /// connection is free at once; the stream stays open until CloseWebConnection or the next
+        /// request.
         /// </summary>
         public bool TryConnectWebServer(String url, String postData, ref Stream responseStream, out String errorMessage)
         {
@@ -51,8 +52,13 @@ namespace PublishingManager5
                 {
                     requestStream.Write(data, 0, data.Length);
                 }
-                _WebResponse = request.GetResponse();
-                responseStream = _WebResponse.GetResponseStream();
+                _ResponseStream = new MemoryStream();
+                using (WebResponse response = request.GetResponse())
+                {
+                    response.GetResponseStream().CopyTo(_ResponseStream);
+                }
+                _ResponseStream.Position = 0;
+                responseStream = _ResponseStream;
                 return true;
             }
             catch (Exception e)
@@ -65,10 +71,10 @@ namespace PublishingManager5
 
         public void CloseWebConnection()
         {
-            if (_WebResponse != null)
+            if (_ResponseStream != null)
             {
-                _WebResponse.Close();
-                _WebResponse = null;
+                _ResponseStream.Dispose();
+                _ResponseStream = null;
             }
         }
 
