@@ -41,10 +41,12 @@ namespace PublishingManager5
             WriteMessage("Error", message, true);
         }
 
+        /// <summary>
+        /// A skipped file is written like a succeeded one, with its reason as the status.
+        /// </summary>
         public override void WriteSkippedFile(UploadRecord record, string message)
         {
-            WriteFileTokenConnectionResult(HeroManager.FileAuthorizeURL, record, record.ServerMessage, false);
-            WriteMessage("Status", message, false);
+            WriteSucceededFile(record, message);
         }
     }
 }
