@@ -233,6 +233,10 @@ namespace PublishingManager5
         private ParallelCallback<ParallelProcessStatus> _StatusCallback;
         private ParallelProcessStatus _Status;
         private bool _ReportProgress;
+        /// <summary>
+        /// True from Run until RunCompleted, also while a cancelled worker still executes.
+        /// </summary>
+        private bool _Executing;
 
         #region private vars
         private SynchronizationContext _parentContext;
@@ -275,13 +279,14 @@ namespace PublishingManager5
         /// </summary>
         public void Cancel()
         {
-            // Cancel only marks Canceling. The worker reaches Cancelled at its next callback's
-            // cancel check or in RunCompleted.
+            // Cancel only marks Canceling and wakes a paused worker. The worker reaches
+            // Cancelled at its next callback's cancel check or in RunCompleted.
             lock (this)
             {
                 if (_Status.ProcessTerminated)
                     return;
                 _Status.State = ParallelProcessState.Canceling;
+                _PauseSignal.Set();
             }
             DoStatusCallback();
         }
@@ -345,9 +350,8 @@ namespace PublishingManager5
                 // not block.
                 if (_Status.State != ParallelProcessState.Pausing)
                     return false;
-                // The lock is released before the blocking wait so Resume can take it and set the
-                // signal. Cancel does not set the signal, so a paused worker stays blocked until
-                // Resume.
+                // The lock is released before the blocking wait so Resume or Cancel can take it
+                // and set the signal.
                 _Status.State = ParallelProcessState.Paused;
             }
 
@@ -400,8 +404,10 @@ namespace PublishingManager5
             {
                 if (IsSynchronous)
                     return;
-                // Resume does not check the state. If it comes before the worker reaches its pause
-                // check, the set signal makes that check return false and no pause happens.
+                // If Resume comes before the worker reaches its pause check, the set signal makes
+                // that check return false and no pause happens, so Pausing goes back to Running.
+                if (_Status.State == ParallelProcessState.Pausing)
+                    _Status.State = ParallelProcessState.Running;
                 _PauseSignal.Set();
             }
         }
@@ -619,6 +625,9 @@ namespace PublishingManager5
 
             lock (this)
             {
+                if (_Executing)
+                    throw new InvalidOperationException("Cannot perform operation while process is running");
+                _Executing = true;
                 _Status = status;
             }
         }
@@ -683,11 +692,12 @@ namespace PublishingManager5
             RunProcess runDelegate = RunProtected;
 
             // start the async operation
-            runDelegate.BeginInvoke(this.RunAsynchronousEnd, null);
+            runDelegate.BeginInvoke(this.RunAsynchronousEnd, runDelegate);
         }
 
         private void RunAsynchronousEnd(IAsyncResult result)
         {
+            ((RunProcess)result.AsyncState).EndInvoke(result);
             RunCompleted();
         }
         private void RunSynchronous()
@@ -699,12 +709,13 @@ namespace PublishingManager5
             {
                 InternalRun();
             }
-            catch
+            catch (Exception exc)
             {
-                // The exception itself is not logged here. The generic message applies only if
-                // InternalRun did not already report an error.
+                // The exception is logged. Its message applies only if InternalRun did not already
+                // report an error.
+                Tool.LogTool.WriteException(exc);
                 if (!Status.HasError)
-                    ReportError("Process Failed on Exception: Exception Message Here", -1);
+                    ReportError(exc.Message, -1);
             }
             RunCompleted();
         }
@@ -756,6 +767,7 @@ namespace PublishingManager5
         {
             lock (this)
             {
+                _Executing = false;
                 switch (_Status.State)
                 {
                     // Wait ends the run without a final callback and leaves the process able to
