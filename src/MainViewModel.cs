@@ -35,8 +35,8 @@ namespace PublishingManager5
             {
                 if (_Content == null)
                 {
-                    // Pages are chosen in priority order: the upload view when any start parameter
-                    // is present, then login, then email setup.
+                    // Pages are chosen in priority order: the upload view when all start parameters
+                    // are present, then login, then email setup.
                     if (HasManifestParameter())
                     {
                         //Open main page, if parameter has correct data.
@@ -96,9 +96,9 @@ namespace PublishingManager5
             bool IsUserNameEmpty = string.IsNullOrEmpty(ApplicationParameters.UserName);
             bool IsPasswordEmpty = string.IsNullOrEmpty(ApplicationParameters.Password);
             
-            // This returns false only when the manifest path, user name and password are all
-            // empty. Any one of them being present opens the upload view.
-            if (IsManifestPathEmpty && IsUserNameEmpty && IsPasswordEmpty)
+            // This returns true only when the manifest path, user name and password are all
+            // present, as the login page asks. Otherwise the upload view does not open.
+            if (IsManifestPathEmpty || IsUserNameEmpty || IsPasswordEmpty)
             {
                 return false;
             }

@@ -35,12 +35,12 @@ namespace PublishingManager5.Tool
            if (_Workspace.ViewStack.Count > 0)
            {
                object viewModel = _Workspace.ViewStack.Pop();
+               _Workspace.Content = viewModel;
 
                // Returning to an upload screen resumes a paused upload only when SecondsLeft is 0.
                // An idle one starts unless the StartPaused setting is on.
                if (viewModel is UploadViewModel)
                {
-                   _Workspace.Content = viewModel;
                    UploadViewModel uploadVM = viewModel as UploadViewModel;
 
                    if (uploadVM.UploadProcess.Status.State == ParallelProcessState.Paused)
@@ -60,7 +60,7 @@ namespace PublishingManager5.Tool
                        }
                    }
                }
-               // Returns true whenever a view was popped, whatever its type.
+               // Returns true whenever a view was popped and shown, whatever its type.
                return true;
            }
            else

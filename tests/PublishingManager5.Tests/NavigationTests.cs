@@ -40,12 +40,27 @@ namespace PublishingManager5.Tests
         }
 
         [Fact]
-        public void AnyStartParameterOpensTheUploadPage()
+        public void OnlyAllThreeStartParametersOpenTheUploadPage()
         {
+            ApplicationParameters.UserName = "editor";
+            ApplicationParameters.Password = "secret";
             Assert.False(_Workspace.HasManifestParameter());
             Assert.IsType<EmailSetupViewModel>(_Workspace.Content);
-            ApplicationParameters.Password = "secret";
+            ApplicationParameters.ManifestPath = "/publish/System.Manifest.txt";
             Assert.True(_Workspace.HasManifestParameter());
+        }
+
+        [Fact]
+        public void GoingBackShowsThePageThatOpenedTheCurrentOne()
+        {
+            LoginViewModel login = new LoginViewModel();
+            _Workspace.Content = login;
+            HelpViewModel help = new HelpViewModel();
+            SiteService.ChangeView(help);
+
+            help.BackCommand.Execute(null);
+
+            Assert.Same(login, _Workspace.Content);
         }
 
         [Fact]
