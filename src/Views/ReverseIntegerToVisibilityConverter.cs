@@ -16,11 +16,11 @@ namespace PublishingManager5.Views
             {
                 if (intValue == 0)
                 {
-                    return Visibility.Collapsed;
+                    return Visibility.Visible;
                 }
                 else
                 {
-                    return Visibility.Visible;
+                    return Visibility.Collapsed;
                 }
             }
             return Visibility.Visible;
