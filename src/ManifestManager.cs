@@ -274,7 +274,16 @@ namespace PublishingManager5
                 System.IO.TextReader textReader = new System.IO.StreamReader(filePath);
 
                 #region Skip header
-                string dataText = ReadManifestHeader(textReader);
+                string dataText;
+                try
+                {
+                    dataText = ReadManifestHeader(textReader);
+                }
+                catch
+                {
+                    textReader.Close();
+                    throw;
+                }
 
                 #endregion
 
@@ -313,7 +322,7 @@ namespace PublishingManager5
                     dataText = textReader.ReadLine();
                 }
 
-                if (UploadTaskDefinition.Count == 0)
+                if (!UploadTaskDefinition.ContainsKey(UploadAction.Hero) && !UploadTaskDefinition.ContainsKey(UploadAction.Email))
                 {
                     UploadTaskDefinition.Add(UploadAction.Hero, UploadTaskAction.Run);
                 }
@@ -397,9 +406,10 @@ namespace PublishingManager5
             {
                 // Every '#' and '-' in the whole line is removed before splitting on '|'. For
                 // example, "#Revision|3" gives ["Revision","3"], and "#Source|a-b" gives
-                // ["Source","ab"]. Keys other than AlphaTest and Destination need a value after
-                // '|', because index 1 is read.
+                // ["Source","ab"]. A line without a key or a value, such as a plain comment, reads
+                // null in their place.
                 string[] manifestSetting = dataText.Replace("#", "").Replace("-", "").Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
+                Array.Resize(ref manifestSetting, Math.Max(manifestSetting.Length, 2));
                 switch (manifestSetting[0])
                 {
                     case "AlphaTest":
@@ -451,6 +461,7 @@ namespace PublishingManager5
                         {
                             protocolSetting = 1;
                         }
+                        Protocol = protocolSetting;
                         break;
                     default:
                         // Any other key is treated as an action name and its value as a run

@@ -55,7 +55,7 @@ namespace PublishingManager5
                     candidates = AllCandidates.Where(s => s.CanEmail && s.Action == UploadAction.Email && !s.IsSystemFile).ToList();
                     break;
                 case TaskType.RemoveConfirm:
-                    candidates = AllCandidates.Where(s => s.UploadServerCode == 1 ||(s.CanEmail && s.UploadServerCode == 1 && !s.IsSystemFile)).ToList();
+                    candidates = AllCandidates.Where(s => (s.UploadServerCode == 1 && !s.IsSystemFile) ||(s.CanEmail && s.UploadServerCode == 1 && !s.IsSystemFile)).ToList();
                     break;
                 default:
                     break;

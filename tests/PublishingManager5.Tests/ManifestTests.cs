@@ -92,6 +92,20 @@ namespace PublishingManager5.Tests
             Assert.Equal(0, manager.DocumentNumber);
         }
 
+        [Fact]
+        public void SkipsCommentLinesAndUploadsWhenTheHeaderNamesNoAction()
+        {
+            string folder = TestEnvironment.NewFolder();
+            ManifestManager manager = NewManager(folder);
+            string path = WriteManifest(folder, "# Published by the desk\n#Revision|1\n"
+                + "Hero|Document|report.pdf|Report||10|||||\n");
+
+            manager.ReadManifest(path);
+
+            Assert.True(manager.CanUploadToHero);
+            Assert.Equal(1, manager.DocumentNumber);
+        }
+
         [Theory]
         [InlineData("#Confirm|Run\n", "Confirmdefines twice")]
         [InlineData("Hero|Document|a.pdf|A||10\n", "has 6 fields, 11 expected")]

@@ -39,7 +39,7 @@ namespace PublishingManager5.Tests
             manager.SetRemoveCandidateFiles(TaskType.RemoveEmail);
             Assert.Equal(new[] { emailOnly }, manager.RemoveCandidates);
             manager.SetRemoveCandidateFiles(TaskType.RemoveConfirm);
-            Assert.Equal(new[] { processed, processedMailed, system }, manager.RemoveCandidates);
+            Assert.Equal(new[] { processed, processedMailed }, manager.RemoveCandidates);
         }
 
         [Fact]
