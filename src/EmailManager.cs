@@ -166,7 +166,7 @@ namespace PublishingManager5
             email.IsBodyHtml = false;
             if (String.IsNullOrEmpty(mailSubject))
             {
-                mailSubject = Path.GetFileName(filePath);
+                mailSubject = Path.GetFileNameWithoutExtension(filePath);
             }
             String defaultMailSubject = Settings.Default.Subject;
             String defaultMailBody = Settings.Default.Body;

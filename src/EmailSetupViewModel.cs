@@ -585,8 +585,9 @@ namespace PublishingManager5
                 TestEmailMessage = "Email sent";
             }
             // Runs for every outcome, so the test button always becomes usable again once the send
-            // completes.
+            // completes, and the test's client closes its connection.
             EnableTestEmailButton = true;
+            ((SmtpClient)sender).Dispose();
         }
 
         private void Cancel(object parameter)

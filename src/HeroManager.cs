@@ -254,17 +254,18 @@ namespace PublishingManager5
             FileInfo fileInfo = new FileInfo(eotFileName);
             try
             {
-                TextWriter writer = new StreamWriter(eotFileName);
-                foreach (var item in records)
+                using (TextWriter writer = new StreamWriter(eotFileName))
                 {
-                    UploadRecord record = item;
-                    String eotContent = record.GenerateEOTMessage();
-                    if (!String.IsNullOrEmpty(eotContent))
+                    foreach (var item in records)
                     {
-                        writer.WriteLine(eotContent);
+                        UploadRecord record = item;
+                        String eotContent = record.GenerateEOTMessage();
+                        if (!String.IsNullOrEmpty(eotContent))
+                        {
+                            writer.WriteLine(eotContent);
+                        }
                     }
                 }
-                writer.Close();
             }
             catch (Exception e)
             {
@@ -327,7 +328,7 @@ namespace PublishingManager5
             FileInfo fileInfo = new FileInfo(uploadRecord.FilePath);
             if (!uploadRecord.IsSystemFile)
             {
-                Int32 fileSize = Convert.ToInt32(fileInfo.Length);
+                Int64 fileSize = fileInfo.Length;
                 if (fileSize != uploadRecord.FileSize)
                 {
                     uploadRecord.ErrorMessage = "This file can not be upload since has been modified by another process";
@@ -357,6 +358,8 @@ namespace PublishingManager5
                     {
                         String resultedMessage = "This file can not be upload since manifest time(" + fileUTCDate + " " + fileUTCTime + ") is not identical to file time" + fileInfo.LastWriteTimeUtc.ToString("yyyy-MM-dd HH:mm:ss");
                         this.HeroLog.WriteFailedFile(uploadRecord, resultedMessage);
+                        uploadRecord.ErrorMessage = resultedMessage;
+                        errorMessage = resultedMessage;
                         return true;
                     }
                 }

@@ -76,21 +76,21 @@ namespace PublishingManager5
         private void WriteLog(string filePath, string context)
         {
             if (string.IsNullOrEmpty(filePath)) return;
-            if (!File.Exists(filePath))
-            {
-                if (!Directory.Exists(Path.GetDirectoryName(filePath)))
-                {
-                    Directory.CreateDirectory(Path.GetDirectoryName(filePath));
-                }
-                FileStream newFile = File.Create(filePath);
-                newFile.Close();
-            }
 
             bool lockTaken = false;
             try
             {                
                 // avoid the write coflict
                 Monitor.Enter(_syncObject, ref lockTaken);
+                if (!File.Exists(filePath))
+                {
+                    if (!Directory.Exists(Path.GetDirectoryName(filePath)))
+                    {
+                        Directory.CreateDirectory(Path.GetDirectoryName(filePath));
+                    }
+                    FileStream newFile = File.Create(filePath);
+                    newFile.Close();
+                }
 
                 TextWriter writer = File.AppendText(filePath);
                 writer.WriteLine(context);
