@@ -30,24 +30,11 @@ namespace PublishingManager5.Tests
             }
         }
 
-        private static void RunOnWorker(ParallelProcess process)
-        {
-            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
-            try
-            {
-                process.Run();
-            }
-            finally
-            {
-                SynchronizationContext.SetSynchronizationContext(null);
-            }
-        }
-
         [Fact]
         public void ResumeBeforeTheWorkerPausesKeepsItRunning()
         {
             GatedProcess process = new GatedProcess();
-            RunOnWorker(process);
+            TestEnvironment.RunOnWorker(process);
 
             process.Pause();
             process.Resume();
@@ -62,14 +49,14 @@ namespace PublishingManager5.Tests
         public void CancelEndsAPausedRunAndANewRunWaitsForIt()
         {
             GatedProcess process = new GatedProcess();
-            RunOnWorker(process);
+            TestEnvironment.RunOnWorker(process);
             process.Pause();
             process.Go.Set();
             Assert.True(SpinWait.SpinUntil(() => process.Status.State == ParallelProcessState.Paused, 5000));
 
             process.Cancel();
             Assert.True(process.Finished.WaitOne(5000));
-            Assert.Throws<InvalidOperationException>(() => RunOnWorker(process));
+            Assert.Throws<InvalidOperationException>(() => TestEnvironment.RunOnWorker(process));
 
             process.Release.Set();
             Assert.True(SpinWait.SpinUntil(() => process.Status.State == ParallelProcessState.Cancelled, 5000));

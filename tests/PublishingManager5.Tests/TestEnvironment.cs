@@ -67,6 +67,23 @@ namespace PublishingManager5.Tests
         }
 
         /// <summary>
+        /// Runs the process from a thread with a synchronization context, so that it runs on a
+        /// worker thread and can be paused and cancelled, as on the upload page.
+        /// </summary>
+        public static void RunOnWorker(ParallelProcess process)
+        {
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            try
+            {
+                process.Run();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(null);
+            }
+        }
+
+        /// <summary>
         /// Points the logs at two files of the folder and returns the error log's path.
         /// </summary>
         public static string UseLogs(string folder)

@@ -109,15 +109,7 @@ namespace PublishingManager5.Tests
             WaitingProcess process = new WaitingProcess();
             ManualResetEvent posted = new ManualResetEvent(false);
             process.ExtraCallback.SetCallback(summary => posted.Set());
-            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
-            try
-            {
-                process.Run();
-            }
-            finally
-            {
-                SynchronizationContext.SetSynchronizationContext(null);
-            }
+            TestEnvironment.RunOnWorker(process);
 
             Assert.True(posted.WaitOne(5000));
             Assert.False(process.Finished.WaitOne(300));
