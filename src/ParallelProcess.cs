@@ -641,7 +641,7 @@ namespace PublishingManager5
         }
 
         /// <summary>
-        /// 执行使用默认方法的现有进程。 将使用在执行进程之前已设置的任何回调委托
+        /// Runs the process with the method set in RunMethod. Any callback delegate set before the run is used.
         /// </summary>
         public void Run()
         {
@@ -749,7 +749,7 @@ namespace PublishingManager5
         }
 
         /// <summary>
-        /// 可以更改状态正在等待或失败
+        /// Changes the state, for example to Wait or Failed.
         /// </summary>
         /// <param name="state"> New Status</param>
         public void UpdateStatus(ParallelProcessState state)

@@ -11,9 +11,9 @@ namespace PublishingManager5
         public int ShowDialog()
         {
             return (int)MessageBox.Show(
-                "The program is still running now. Are you sure to exit this program?",					//显示内容(字符串),                
-                "Warnning",	//窗口的标题栏,
-                MessageBoxButton.YesNo //信息框中显示的按钮,
+                "The program is still running now. Are you sure to exit this program?", // message
+                "Warnning", // title bar
+                MessageBoxButton.YesNo // buttons shown
             );
         }
     }
