@@ -51,12 +51,9 @@ namespace PublishingManager5
                 {
                     TaskStatus = new System.Collections.ObjectModel.ObservableCollection<TaskViewModel>();
                 }
-                if (summary.TaskList != null)
+                foreach (var item in summary.TaskList)
                 {
-                    foreach (var item in summary.TaskList)
-                    {
-                        TaskStatus.Add(item);
-                    } 
+                    TaskStatus.Add(item);
                 }
                 
 
@@ -361,9 +358,8 @@ namespace PublishingManager5
         {
             ViewService vs = new ViewService();
             int result = vs.ShowDialog();
-            // MessageBox results cast to int give 6 for Yes. Any other answer keeps the program
-            // running.
-            if (result == 6)//Yes
+            // Any answer other than Yes keeps the program running.
+            if (result == (int)System.Windows.MessageBoxResult.Yes)
             {
                 UploadProcess.LogHelper.WriteLineBreak(true);
                 UploadProcess.LogHelper.WriteStatus("User close the program");
@@ -686,7 +682,6 @@ namespace PublishingManager5
                 if (_TaskStatus == null)
                 {
                     _TaskStatus = new System.Collections.ObjectModel.ObservableCollection<TaskViewModel>();
-                    TaskViewModel status = new TaskViewModel();
                 }
                 return _TaskStatus; 
             }
