@@ -165,35 +165,18 @@ namespace PublishingManager5
                 if (_StatusModelDictionary == null)
                 {
                     _StatusModelDictionary = new Dictionary<TaskType, TaskViewModel>();
-                    TaskViewModel model1 = CreateStatusViewModel("System.jpg", 237, 157, 0, TaskType.Manifest);
-                    TaskViewModel model2 = CreateStatusViewModel("FTP.png", 41, 57, 85, TaskType.SystemFile);
-                    TaskViewModel model3 = CreateStatusViewModel("FTP.png", 41, 57, 85, TaskType.Hero);
-                    TaskViewModel model4 = CreateStatusViewModel("FTP.png", 41, 57, 85, TaskType.Confirm);
-                    TaskViewModel model5 = CreateStatusViewModel("Email.png", 27, 161, 226, TaskType.Email);
+                    _StatusModelDictionary.Add(TaskType.Manifest, CreateStatusViewModel("System.jpg", 237, 157, 0, TaskType.Manifest));
+                    _StatusModelDictionary.Add(TaskType.Hero, CreateStatusViewModel("FTP.png", 41, 57, 85, TaskType.Hero));
+                    _StatusModelDictionary.Add(TaskType.SystemFile, CreateStatusViewModel("FTP.png", 41, 57, 85, TaskType.SystemFile));
+                    _StatusModelDictionary.Add(TaskType.Email, CreateStatusViewModel("Email.png", 27, 161, 226, TaskType.Email));
+                    _StatusModelDictionary.Add(TaskType.Confirm, CreateStatusViewModel("FTP.png", 41, 57, 85, TaskType.Confirm));
+                    _StatusModelDictionary.Add(TaskType.RemoveConfirm, CreateStatusViewModel("trash.png", 153, 0, 0, TaskType.RemoveConfirm));
 
-                    TaskViewModel model6 = CreateStatusViewModel("trash.png", 153, 0, 0, TaskType.RemoveHero);
-                    TaskViewModel model7 = CreateStatusViewModel("trash.png", 153, 0, 0, TaskType.RemoveEmail);
-                    TaskViewModel model8 = CreateStatusViewModel("trash.png", 153, 0, 0, TaskType.RemoveConfirm);
-                    TaskViewModel model9 = CreateStatusViewModel("Check.png", 0, 102, 0, TaskType.Complete);
-                    TaskViewModel model10 = CreateStatusViewModel("clock.png", 210, 105, 30, TaskType.Waiting);
-                    TaskViewModel model11 = CreateStatusViewModel("stop.png", 0, 102, 0, TaskType.Error);
-
-
-
-
-
-                    _StatusModelDictionary.Add(TaskType.Manifest, model1);
-                    _StatusModelDictionary.Add(TaskType.Hero, model3);
-                    _StatusModelDictionary.Add(TaskType.SystemFile, model2);
-                    _StatusModelDictionary.Add(TaskType.Email, model5);
-                    _StatusModelDictionary.Add(TaskType.Confirm, model4);
-                    _StatusModelDictionary.Add(TaskType.RemoveConfirm, model8);
-
-                    _StatusModelDictionary.Add(TaskType.RemoveEmail, model7);
-                    _StatusModelDictionary.Add(TaskType.RemoveHero, model6);
-                    _StatusModelDictionary.Add(TaskType.Waiting, model10);
-                    _StatusModelDictionary.Add(TaskType.Error, model11);
-                    _StatusModelDictionary.Add(TaskType.Complete, model9);
+                    _StatusModelDictionary.Add(TaskType.RemoveEmail, CreateStatusViewModel("trash.png", 153, 0, 0, TaskType.RemoveEmail));
+                    _StatusModelDictionary.Add(TaskType.RemoveHero, CreateStatusViewModel("trash.png", 153, 0, 0, TaskType.RemoveHero));
+                    _StatusModelDictionary.Add(TaskType.Waiting, CreateStatusViewModel("clock.png", 210, 105, 30, TaskType.Waiting));
+                    _StatusModelDictionary.Add(TaskType.Error, CreateStatusViewModel("stop.png", 0, 102, 0, TaskType.Error));
+                    _StatusModelDictionary.Add(TaskType.Complete, CreateStatusViewModel("Check.png", 0, 102, 0, TaskType.Complete));
                 }
                 return _StatusModelDictionary;
             }
