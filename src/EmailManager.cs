@@ -223,12 +223,11 @@ namespace PublishingManager5
                         return false;
                     }
                 }
-                String xmlFilePath = filePath;
-                if (xmlFilePath != String.Empty)
+                if (filePath != String.Empty)
                 {
-                    if (File.Exists(xmlFilePath))
+                    if (File.Exists(filePath))
                     {
-                        Attachment attachment = new Attachment(xmlFilePath);
+                        Attachment attachment = new Attachment(filePath);
                         attachment.Name = mailSubject;
                         if (!string.IsNullOrEmpty(attachmentExtension))
                         {
@@ -238,7 +237,7 @@ namespace PublishingManager5
                     }
                     else
                     {
-                        errorMessage = "Attachment file does not exist at " + xmlFilePath;
+                        errorMessage = "Attachment file does not exist at " + filePath;
                         return false;
                     }
                 }
@@ -283,7 +282,7 @@ namespace PublishingManager5
             }
             return false;
         }
+        #endregion
     }
-    #endregion
 
 }

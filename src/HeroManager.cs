@@ -250,15 +250,14 @@ namespace PublishingManager5
         public bool TryCreateEOT(out UploadRecord eotRecord, int manifestRevision,List<UploadRecord> records)
         {
             eotRecord = new UploadRecord();
-            string eotFileName = Path.Combine(Path.GetDirectoryName(ApplicationParameters.ManifestPath), EOTFileName); ;
+            string eotFileName = Path.Combine(Path.GetDirectoryName(ApplicationParameters.ManifestPath), EOTFileName);
             FileInfo fileInfo = new FileInfo(eotFileName);
             try
             {
                 using (TextWriter writer = new StreamWriter(eotFileName))
                 {
-                    foreach (var item in records)
+                    foreach (var record in records)
                     {
-                        UploadRecord record = item;
                         String eotContent = record.GenerateEOTMessage();
                         if (!String.IsNullOrEmpty(eotContent))
                         {

@@ -79,10 +79,8 @@ namespace PublishingManager5
             {
                 extensionList.Add(ApplicationParameters.EmailCompleteFilePrefix);
             }
-            String extension;
-            foreach (var item in extensionList)
+            foreach (String extension in extensionList)
             {
-                extension = item;
                 Boolean cleaned = record.IsExtensionFileExist(extension);
                 if (!cleaned) //check if file has upload complete file
                 {
@@ -94,9 +92,8 @@ namespace PublishingManager5
             // for actual deletion
             try
             {
-                foreach (var item in extensionList)
+                foreach (String extension in extensionList)
                 {
-                    extension = item;
                     String cleanedFilePath = record.GetExtensionFilePath(extension);
                     File.Delete(cleanedFilePath);
                 }
