@@ -571,7 +571,6 @@ namespace PublishingManager5
 
         void SMTPClient_SendCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
-            string userState = (string)e.UserState;
             if (e.Cancelled)
             {
                 TestEmailMessage = "Cancelled!";

@@ -17,8 +17,8 @@ namespace PublishingManager5.Tool
             if (toProcess == 0)
                 return 0;
 
-            decimal decprocessed = (decimal)processed;
-            decimal dectoProcess = (decimal)toProcess;
+            decimal decprocessed = processed;
+            decimal dectoProcess = toProcess;
 
             decimal Percent = Math.Round((decprocessed * 100 / dectoProcess), 2);
             return ConstrainRange(Percent, 0, 100);
