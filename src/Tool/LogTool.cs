@@ -120,26 +120,26 @@ namespace PublishingManager5.Tool
 
         public void WriteResponseMessage(string label, int labelLength, string Symbol, string message)
         {
-            string s = "";
-            int n = label.Length;
-            String s1 = "";
-            if (labelLength > n)
+            string formattedMessage = "";
+            int labelLen = label.Length;
+            String indent = "";
+            if (labelLength > labelLen)
             {
-                int m = labelLength - n;
-                for (int i = 0; i < m; i++)
+                int indentWidth = labelLength - labelLen;
+                for (int i = 0; i < indentWidth; i++)
                 {
-                    s1 += " ";
+                    indent += " ";
                 }
             }
 
-            s = s1 + label;
+            formattedMessage = indent + label;
 
             if (!string.IsNullOrEmpty(Symbol))
             {
-                s += Symbol;
+                formattedMessage += Symbol;
             }
 
-            s += message;
+            formattedMessage += message;
         }
 
         /// <summary>
@@ -148,37 +148,37 @@ namespace PublishingManager5.Tool
         /// </summary>
         public void WriteMessage(string label, int labelLength, string Symbol, string message, bool toAlllogs)
         {
-            string s = "";
-            int n = label.Length;
-            String s1 = "";
-            if (labelLength > n)
+            string formattedMessage = "";
+            int labelLen = label.Length;
+            String indent = "";
+            if (labelLength > labelLen)
             {
-                int m = labelLength - n;
-                for (int i = 0; i < m; i++)
+                int indentWidth = labelLength - labelLen;
+                for (int i = 0; i < indentWidth; i++)
                 {
-                    s1 += " ";
+                    indent += " ";
                 }
             }
 
-            s = s1 + label;
+            formattedMessage = indent + label;
 
             if (!string.IsNullOrEmpty(Symbol))
             {
-                s += Symbol;
+                formattedMessage += Symbol;
             }
 
-            s += message;
+            formattedMessage += message;
 
             // The full log always gets the line; the error log gets it only when toAlllogs is
             // true.
             if (toAlllogs)
             {
-                WriteLog(_FullLogPath, s);
-                WriteLog(_ErrorLogPath, s);
+                WriteLog(_FullLogPath, formattedMessage);
+                WriteLog(_ErrorLogPath, formattedMessage);
             }
             else
             {
-                WriteLog(_FullLogPath, s);
+                WriteLog(_FullLogPath, formattedMessage);
             }
 
         }
@@ -203,9 +203,9 @@ namespace PublishingManager5.Tool
                 file.Close();
             }
 
-            TextWriter wirte = File.AppendText(filePath);
-            wirte.WriteLine(context);
-            wirte.Close();
+            TextWriter writer = File.AppendText(filePath);
+            writer.WriteLine(context);
+            writer.Close();
 
         }
 
@@ -261,11 +261,11 @@ namespace PublishingManager5.Tool
                 file.Close();
             }
 
-            TextWriter wirte = File.AppendText(filePath);
-            wirte.WriteLine("Error");
-            wirte.WriteLine(exception.Message);
-            wirte.WriteLine(exception.StackTrace.Trim());
-            wirte.Close();
+            TextWriter writer = File.AppendText(filePath);
+            writer.WriteLine("Error");
+            writer.WriteLine(exception.Message);
+            writer.WriteLine(exception.StackTrace.Trim());
+            writer.Close();
         }
 
 
