@@ -436,22 +436,22 @@ namespace PublishingManager5
             decimal numerator,
             decimal denominator)
         {
-            decimal percentCompletedpos;
+            decimal percentCompleted;
 
             // A zero or negative denominator reports 0. The value is not clamped: 5 of 4 reports
             // 125.
             if (denominator <= 0)
             {
-                percentCompletedpos = 0;
+                percentCompleted = 0;
             }
 
             else
             {
-                percentCompletedpos = (numerator / denominator) * 100;
+                percentCompleted = (numerator / denominator) * 100;
             }
 
             // Convert.ToInt32 rounds to nearest with ties to even: 1/3 gives 33, and 2.5 gives 2.
-            DoProgressCallback(Convert.ToInt32(percentCompletedpos));
+            DoProgressCallback(Convert.ToInt32(percentCompleted));
         }
 
         /// <summary>Convenience method to call the status delegate with percentComplete</summary>

@@ -353,7 +353,7 @@ namespace PublishingManager5
         /// <summary>
         /// Close the program.
         /// </summary>
-        /// <param name="obj"></param>
+        /// <param name="parameter"></param>
         private void Close(object parameter)
         {
             ViewService vs = new ViewService();
