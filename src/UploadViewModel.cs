@@ -47,10 +47,6 @@ namespace PublishingManager5
             ShowErrorLog = true;
             if (summary.TaskList != null && summary.TaskList.Count() > 0)
             {
-                if (TaskStatus == null)
-                {
-                    TaskStatus = new System.Collections.ObjectModel.ObservableCollection<TaskViewModel>();
-                }
                 foreach (var item in summary.TaskList)
                 {
                     TaskStatus.Add(item);
